@@ -99,12 +99,22 @@ namespace SapSupport
 
 		public abstract bool GetXmlString(IDictionary settings, CImportLog log, out string sXmlString);
 
+		protected static readonly string m_sLogTxtFile = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "SapSupport.log");
+
+		/// <summary>
+		/// Starts a new text log, SapSupport.log in the system's temporary folder.
+		/// </summary>
 		protected void CreateLogTxtFile()
 			{
+			System.IO.File.WriteAllText(m_sLogTxtFile, string.Empty);
 			}
 
+		/// <summary>
+		/// Appends one line to the text log: the time, the kind of message and the text.
+		/// </summary>
 		protected void WriteLogStr(string str, ELogMessage eLog)
 			{
+			System.IO.File.AppendAllText(m_sLogTxtFile, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "\t" + eLog.ToString() + "\t" + str + Environment.NewLine);
 			}
 
 		/// <summary>
@@ -2123,8 +2133,23 @@ namespace SapSupport
 			return dataTable;
 			}
 
+		/// <summary>
+		/// Keys each row by its Person_ID, Position_ID and OrgUnit_ID joined by '/', an empty part
+		/// left empty, so that the next import gives the same box the same key.
+		/// </summary>
 		private void FillUniqueKeyColumn()
 			{
+			DataColumn dataColumn = new DataColumn();
+			dataColumn.DataType = typeof(string);
+			dataColumn.AllowDBNull = true;
+			dataColumn.ColumnName = "UniqueKey";
+			dataColumn.Caption = dataColumn.ColumnName;
+			m_DataTable.Columns.Add(dataColumn);
+
+			foreach (DataRow row in m_DataTable.Rows)
+				{
+				row[dataColumn] = row["Person_ID"].ToString() + '/' + row["Position_ID"].ToString() + '/' + row["OrgUnit_ID"].ToString();
+				}
 			}
 
 		/// <summary>
@@ -2603,10 +2628,15 @@ namespace SapSupport
 
 		private void WriteHeapMemoryToLogs(CImportLog log)
 			{
+			string strMsg = string.Format(m_rm.GetString("IDS_HEAP_MEMORY"), GC.GetTotalMemory(false));
+			log.Write(strMsg, ELogSeverity.Debug);
+			WriteLogStr(strMsg, ELogMessage.Info);
 			}
 
 		private void ForceGarbageCollection(CImportLog log)
 			{
+			GC.Collect();
+			GC.WaitForPendingFinalizers();
 			}
 
 		private void WriteHeapMemoryAndForceGarbage(CImportLog log)

@@ -198,7 +198,7 @@ namespace SapSupport
 
 					// With no view ids the loop still runs once, so a single query with null view
 					// and object id is sent.
-					int numIterations = (numViewIds == 0) ? 1 : numObIds;
+					int numIterations = (numObIds == 0) ? 1 : numObIds;
 					for (int i = 0;  i < numIterations; i++)
 					{
 						//Generate message with retrieve data info
@@ -225,9 +225,9 @@ namespace SapSupport
 							" viewid = " + ((numViewIds > 0) ? arrViewId[i] : "empty");
 						WriteLogStr(sOutput, SapSupport.ELogMessage.Info);
 						log.Write(sOutput, ELogSeverity.Info);	// info
-						string mess = m_rm.GetString("IDS_HR_OCI_46");
-						if (hroci_version == 1)
-							mess = m_rm.GetString("IDS_HR_OCI_60");
+						string mess = m_rm.GetString("IDS_HR_OCI_60");
+						if (hroci_version == 0)
+							mess = m_rm.GetString("IDS_HR_OCI_46");
 						else if (hroci_version == 2)
 							mess = m_rm.GetString("IDS_ALTER_RFC");
 			
