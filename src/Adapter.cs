@@ -142,6 +142,8 @@ namespace SapSupport
 				// and the PH_ steps are used.
 				if (settings.Contains("Position Relation") && settings["Position Relation"].ToString() == "1")
 					m_bOrgUnitHier = false;
+				else
+					m_bOrgUnitHier = true;
 
 				string[] arrXmlFilesNames = null;
 				string sXmlFilesString = string.Empty;
@@ -250,38 +252,47 @@ namespace SapSupport
 			WriteLogStr(sMessageParsing, ELogMessage.Info);
 
 			bool bFindTreeSign = false;
-			while (xtr.Read())
+			// A reader that throws is closed here, so its file can still be deleted.
+			try
 				{
-				XmlNodeType type = xtr.NodeType;
-				switch (type)
+				while (xtr.Read())
 					{
-					case XmlNodeType.Element:
+					XmlNodeType type = xtr.NodeType;
+					switch (type)
 						{
-						// Only the first OrganizationalEntity in a file is used; later ones are
-						// logged and skipped.
-						if (string.Compare(xtr.Name, m_sOrgEntity, true) == 0)
+						case XmlNodeType.Element:
 							{
-							if (bFindTreeSign)
+							// Only the first OrganizationalEntity in a file is used; later ones are
+							// logged and skipped.
+							if (string.Compare(xtr.Name, m_sOrgEntity, true) == 0)
 								{
-								string sTreeTwice = m_rm.GetString("IDS_MORE_THAN_ONE_CHART");
-								log.Write(sTreeTwice, ELogSeverity.Warning);
-								WriteLogStr(sTreeTwice, ELogMessage.Warning);
-								}
-							else
-								{
-								TreeSapObject treeSapObject = null;
-								if (AddSapObjectToTreeTr(xtr, out treeSapObject, false))
+								if (bFindTreeSign)
 									{
-									bFindTreeSign = true;
-									m_arrOneChartTree[m_nCurrChartTree].m_treeSapObject = treeSapObject;
+									string sTreeTwice = m_rm.GetString("IDS_MORE_THAN_ONE_CHART");
+									log.Write(sTreeTwice, ELogSeverity.Warning);
+									WriteLogStr(sTreeTwice, ELogMessage.Warning);
+									}
+								else
+									{
+									TreeSapObject treeSapObject = null;
+									if (AddSapObjectToTreeTr(xtr, out treeSapObject, false))
+										{
+										bFindTreeSign = true;
+										m_arrOneChartTree[m_nCurrChartTree].m_treeSapObject = treeSapObject;
+										}
 									}
 								}
+							else if (string.Compare(xtr.Name, m_sKeyDescription, true) == 0)
+								AddKeyDescription(xtr, m_arrOneChartTree[m_nCurrChartTree].m_KeyDescription);
 							}
-						else if (string.Compare(xtr.Name, m_sKeyDescription, true) == 0)
-							AddKeyDescription(xtr, m_arrOneChartTree[m_nCurrChartTree].m_KeyDescription);
+							break;
 						}
-						break;
 					}
+				}
+			catch
+				{
+				xtr.Close();
+				throw;
 				}
 			// Если не найден ни один элемент 'OrganizationalEntity' - выдать сообщение об ошибке
 			if (!bFindTreeSign)
@@ -2030,6 +2041,11 @@ namespace SapSupport
 
 							// Найденный объект из найденного дерева
 							sPersonDuplicated = arrDuplicated[n] as SapPerson;
+
+							// A person below the level cutoff has no row, and what would hang
+							// under it lies below the cutoff too.
+							if (sPersonDuplicated.TableID < 1)
+								continue;
 
 							// Объект добавленный в таблицу
 							DataRow rowPerson = m_DataTable.Rows[sPersonDuplicated.TableID - 1];

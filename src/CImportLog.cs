@@ -162,15 +162,21 @@ namespace SapSupport
 				// Cleanup the memory.
 				sr.Close();
 				// The output file is created before the stylesheet loads. If the stylesheet is
-				// missing, an empty file can be left behind and its writer stays open.
+				// missing, an empty file is left behind; its writer is closed all the same.
 				TextWriter tw				= new StreamWriter(sFileName);
-				XslTransform xslTransform	= new XslTransform();
-				// The stylesheet is resolved relative to the executable's folder, not the current
-				// directory.
-				string s					= Application.StartupPath + "\\HTMLData\\table.xslt";
-				xslTransform.Load(s);
-				xslTransform.Transform(xmlDoc, null, tw,null);
-				tw.Close();
+				try
+				{
+					XslTransform xslTransform	= new XslTransform();
+					// The stylesheet is resolved relative to the executable's folder, not the current
+					// directory.
+					string s					= Application.StartupPath + "\\HTMLData\\table.xslt";
+					xslTransform.Load(s);
+					xslTransform.Transform(xmlDoc, null, tw,null);
+				}
+				finally
+				{
+					tw.Close();
+				}
 			}
 			catch( Exception exc )
 			{

@@ -9,10 +9,20 @@ namespace SapSupport.Tests
 	public class ImportTests
 	{
 		private CImportLog m_log = new CImportLog();
+		private SapAdapter m_adapter = new SapAdapter();
 
 		private DataTable Import(params string[] pairs)
 		{
-			return new SapAdapter().ImportData(Helpers.Settings(pairs), m_log);
+			return m_adapter.ImportData(Helpers.Settings(pairs), m_log);
+		}
+
+		/// <summary>An adapter that writes only the first levels of the chart.</summary>
+		private class LevelLimitedAdapter : SapAdapter
+		{
+			public LevelLimitedAdapter(int levels)
+			{
+				m_maxlevels = levels;
+			}
 		}
 
 		private static long ReportTo(DataRow row)
@@ -74,6 +84,9 @@ namespace SapSupport.Tests
 			Assert.Equal("Cid", table.Rows[2]["Person_Name"]);
 			Assert.Equal(0, ReportTo(table.Rows[2]));
 			Assert.Equal(ELogMessage.Warning, m_log.GetLogResult());
+
+			// Without the setting, the same adapter goes back to an org-unit hierarchy.
+			Assert.Equal(5, Import("View", "ORG", "Extended Object ID", "1").Rows.Count);
 		}
 
 		[Fact]
@@ -87,6 +100,12 @@ namespace SapSupport.Tests
 			Assert.Equal(5, ReportTo(dan));
 			Assert.Empty(table.Select("Person_Name = 'Eve'"));
 			Assert.Contains("Chart 3 shares no person", Helpers.ReadTextLog());
+
+			// Cid, whom the second chart shares, lies below a two-level cutoff: nothing hangs there.
+			m_adapter = new LevelLimitedAdapter(2);
+			table = Import("View", "ORG, MRG", "Extended Object ID", "1, 1");
+			Assert.Equal(3, table.Rows.Count);
+			Assert.Empty(table.Select("Person_Name = 'Dan'"));
 		}
 
 		[Fact]
