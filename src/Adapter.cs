@@ -573,10 +573,10 @@ namespace SapSupport
 							else if (string.Compare(m_sChild, tr.Name, true) == 0)
 								{
 								// создаем массив содержащий указанные в Child объекты
-								TreeSapObject childtTree = null;
-								if (AddSapObjectToTreeTr(tr, out childtTree, true))
+								TreeSapObject childTree = null;
+								if (AddSapObjectToTreeTr(tr, out childTree, true))
 									{
-									childList.Add(childtTree);
+									childList.Add(childTree);
 									}
 								}
 							}
@@ -1327,11 +1327,11 @@ namespace SapSupport
 			if (tTree.rootSapObject.GetSapObjectType() == ESapObjectType.eOrgUnit)
 				{
 				// нахождение первой позиции типа B012 и помещение данного объекта в корень
-				int nPosition1 = FindChiefPosition(tTree);
-				if (nPosition1 != -1)
+				int nChiefPosition = FindChiefPosition(tTree);
+				if (nChiefPosition != -1)
 					{
 					// удаление Position Tree Chief из соответствующего массива подчиненных объектов
-					TreeSapObject t1 = tTree.DeleteNode(nPosition1);
+					TreeSapObject t1 = tTree.DeleteNode(nChiefPosition);
 
 					SapPosition sPosition = t1.rootSapObject as SapPosition;
 					if (sPosition != null)
@@ -1380,13 +1380,13 @@ namespace SapSupport
 			if (tTree.rootSapObject.GetSapObjectType() == ESapObjectType.ePosition)
 				{
 				// проверить все дочерние узлы на наличие хотябы одного объекта типа Person
-				int nPosition2 = 0;
+				int nPersonNode = 0;
 				// This succeeds only when exactly one child is a SapPerson. Two or more persons
 				// fall through to the Chief search below, and so does a tree with none.
-				if (CheckPresentReallyOneSapType(tTree, typeof(SapPerson), out nPosition2))
+				if (CheckPresentReallyOneSapType(tTree, typeof(SapPerson), out nPersonNode))
 					{
 					// удаление Position Tree Chief из соответствующего массива подчиненных объектов
-					TreeSapObject t1 = tTree.DeleteNode(nPosition2);
+					TreeSapObject t1 = tTree.DeleteNode(nPersonNode);
 					SapPerson sPerson = t1.rootSapObject as SapPerson;
 					if (sPerson != null)
 						{
@@ -1404,27 +1404,27 @@ namespace SapSupport
 					{
 					// Если прямой и единственный наследник position - не person , то
 					// определить является ли данный person - chief
-					int nPositionCount = 0;
-					int nPositionTmp = -1;
+					int nChiefCount = 0;
+					int nChiefNode = -1;
 					for (int i = 0; i < tTree.NodesCount; i++)
 						{
 						SapPerson sPerson = tTree[i].rootSapObject as SapPerson;
 						if (sPerson != null && sPerson.Chief)
 							{
-							nPositionCount++;
-							if (nPositionCount == 1)
-								nPositionTmp = i;
+							nChiefCount++;
+							if (nChiefCount == 1)
+								nChiefNode = i;
 							}
 						}
 
-					// nPositionTmp holds the first Chief person. Any other Chief persons stay as
+					// nChiefNode holds the first Chief person. Any other Chief persons stay as
 					// subordinates of that one.
-					if (nPositionCount >= 1)
+					if (nChiefCount >= 1)
 						{
-						if (nPositionTmp >= 0)
+						if (nChiefNode >= 0)
 							{
 							// удаление Position Tree Chief из соответствующего массива подчиненных объектов
-							TreeSapObject t1 = tTree.DeleteNode(nPositionTmp);
+							TreeSapObject t1 = tTree.DeleteNode(nChiefNode);
 							SapPerson sPerson = t1.rootSapObject as SapPerson;
 							if (sPerson != null)
 								{
@@ -1966,7 +1966,7 @@ namespace SapSupport
 
 			MakeDataTable();
 
-			ArrayList Duplicated = new ArrayList();
+			ArrayList arrOrphanCharts = new ArrayList();
 			// добавляем данные из дерева объектов Sap в DataTable
 			for (m_nCurrChartTree = 0; m_nCurrChartTree < m_arrOneChartTree.Length; m_nCurrChartTree++)
 				{
@@ -1987,7 +1987,7 @@ namespace SapSupport
 					// Самый простой вариант изъятия связи
 					for (i = m_nCurrChartTree - 1; i >= 0; i--)
 						{
-						if (Duplicated.Contains(i))
+						if (arrOrphanCharts.Contains(i))
 							continue;
 
 						// The first try matches this chart's root person against anywhere in chart
@@ -2028,7 +2028,7 @@ namespace SapSupport
 					// Дерево организации, не имеющее связи ни с одним другим деревом организации
 					if (arrDuplicatedNodes.Count == 0)
 						{
-						Duplicated.Add(m_nCurrChartTree);
+						arrOrphanCharts.Add(m_nCurrChartTree);
 						strMsg = string.Format(m_rm.GetString("IDS_CHART_IS_ORPHAN"), m_nCurrChartTree + 1);
 						WriteLogStr(strMsg, ELogMessage.Warning);
 						log.Write(strMsg, ELogSeverity.Warning);
@@ -2932,8 +2932,8 @@ namespace SapSupport
 		private SapPerson FindDuplicatedBoxMergeChartsLevel2(int nChartFrom, int nChartTo, int nStartNodeChartFrom)
 			{
 			//Проверка корректности индексов в функции FindDuplicateBoxHelper
-			int nFormCount = m_arrOneChartTree[nChartFrom].m_treeSapObject.NodesCount;
-			if (nFormCount >= 1 && nStartNodeChartFrom >= 0 && nStartNodeChartFrom < nFormCount)
+			int nFromCount = m_arrOneChartTree[nChartFrom].m_treeSapObject.NodesCount;
+			if (nFromCount >= 1 && nStartNodeChartFrom >= 0 && nStartNodeChartFrom < nFromCount)
 				{
 				SapPerson sPersonFrom1 = m_arrOneChartTree[nChartFrom].m_treeSapObject[nStartNodeChartFrom].rootSapObject as SapPerson;
 
@@ -3167,17 +3167,17 @@ namespace SapSupport
 				{
 				// проверить все дочерние узлы на наличие объектов типа Person
 				// в корень поднимается первый найденный
-				bool bPerson_M1 = false;
+				bool bPersonFound = false;
 				bool bMorePerson = false;
 				int nIndex = -1;
 				for (int i = 0; i < tTree.NodesCount; i++)
 					{
 					if (tTree[i].rootSapObject.GetSapObjectType() == ESapObjectType.ePerson)
 						{
-						if (!bPerson_M1)
+						if (!bPersonFound)
 							{
 							nIndex = i;
-							bPerson_M1 = true;
+							bPersonFound = true;
 							}
 						else
 							{
@@ -3187,7 +3187,7 @@ namespace SapSupport
 						}
 					}
 
-				if (bPerson_M1)
+				if (bPersonFound)
 					{
 					// удаление Position Tree Chief из соответствующего массива подчиненных объектов
 					TreeSapObject t1 = tTree.DeleteNode(nIndex);

@@ -308,10 +308,10 @@ namespace SapSupport
 							// below.
 							if (String.Compare("E", ret.Type, true) == 0)
 							{
-								string _temp = "Class = " + ret.Id + 
+								string strError = "Class = " + ret.Id + 
 									"\nNumber = " + ret.Number +
 									"\nMessage = " + ret.Message;
-								throw new Exception(_temp);
+								throw new Exception(strError);
 							}
 					    
 							if ((null == xmlbyte) || (0 == xmlbyte.LongLength))
@@ -460,8 +460,8 @@ namespace SapSupport
 
 			foreach (DictionaryEntry settingItem in settings)
 			{
-				string sSettintKey = settingItem.Key.ToString();
-				switch (sSettintKey)
+				string sSettingKey = settingItem.Key.ToString();
+				switch (sSettingKey)
 				{
 					case "HROCI Version":
 						// Stored under a lower-cased key. GetXmlString looks it up the same way.
