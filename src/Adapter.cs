@@ -1952,8 +1952,7 @@ namespace SapSupport
 		/// </summary>
 		private DataTable ProcessPrepareDataTable(CImportLog log)
 			{
-			DataTable dataTable = null;
-			string strMsg = m_rm.GetString("IDS_PREPARE_DATA_TABLE"); ;
+			string strMsg = m_rm.GetString("IDS_PREPARE_DATA_TABLE");
 			WriteLogStr(strMsg, ELogMessage.Info);
 			log.Write(strMsg, ELogSeverity.Info);
 			//
@@ -2145,8 +2144,7 @@ namespace SapSupport
 			//
 			// Возвращаем DataTable
 			//
-			dataTable = m_DataTable;
-			return dataTable;
+			return m_DataTable;
 			}
 
 		/// <summary>
@@ -2532,7 +2530,7 @@ namespace SapSupport
 							{
 							// int.Parse is used only as a test; any parse error or overflow is
 							// caught and means no conversion.
-							int nRes = int.Parse(s, NumberStyles.Integer);
+							int.Parse(s, NumberStyles.Integer);
 							if (s[0] == '0')
 								return false;
 							}
@@ -2901,8 +2899,7 @@ namespace SapSupport
 				SapPerson sPersonThis = treeSapObject[i].rootSapObject as SapPerson;
 				if (sPerson == sPersonThis)
 					{
-					SapPerson sResult = treeSapObject.rootSapObject as SapPerson;
-					return sResult;
+					return treeSapObject.rootSapObject as SapPerson;
 					}
 				}
 
@@ -3157,8 +3154,7 @@ namespace SapSupport
 
 		/// <summary>
 		/// Promotes the first person child of each position to be the node's root. Any further
-		/// persons become that person's siblings. bMorePerson is set but does not change the
-		/// result.
+		/// persons become that person's siblings.
 		/// </summary>
 		private void PH_ProcessPositionTree(TreeSapObject tTree)
 			{
@@ -3168,7 +3164,6 @@ namespace SapSupport
 				// проверить все дочерние узлы на наличие объектов типа Person
 				// в корень поднимается первый найденный
 				bool bPersonFound = false;
-				bool bMorePerson = false;
 				int nIndex = -1;
 				for (int i = 0; i < tTree.NodesCount; i++)
 					{
@@ -3181,7 +3176,6 @@ namespace SapSupport
 							}
 						else
 							{
-							bMorePerson = true;
 							break;
 							}
 						}

@@ -146,8 +146,7 @@ namespace SapSupport
 				CLogRecord[] records = new CLogRecord[ m_arrRecords.Count ];
 				for( int i = 0; i < m_arrRecords.Count; i++ )
 				{
-					CLogRecord rec = m_arrRecords[i] as CLogRecord;
-					records[i] = rec;
+					records[i] = m_arrRecords[i] as CLogRecord;
 				}
 				// Serialize CLogRecords to the StringWriter.
 				ser.Serialize( outSW, records );

@@ -125,7 +125,6 @@ namespace SapSupport
 			System.Collections.Hashtable queryTable = MakeSapSelectQuery(settings);
 
 			proxy = new SAPProxyForAdapter();
-			Encoding enc = System.Text.Encoding.UTF8;
 
 			if (sap_connect_string == string.Empty)
 			{
