@@ -114,9 +114,6 @@ namespace SAP.Connector
 			Connection connection = new Connection();
 			connection.m_destination = new Destination();
 			connection.m_destination.AppServerHost = builder.ContainsKey("ASHOST") ? builder["ASHOST"].ToString() : string.Empty;
-			connection.m_destination.SAPRouterString = builder.ContainsKey("SAPROUTER") ? builder["SAPROUTER"].ToString() : string.Empty;
-			connection.m_destination.Username = builder.ContainsKey("USER") ? builder["USER"].ToString() : string.Empty;
-			connection.m_destination.Password = builder.ContainsKey("PASSWD") ? builder["PASSWD"].ToString() : string.Empty;
 			return connection;
 		}
 
